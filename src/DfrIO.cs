@@ -147,6 +147,11 @@ namespace Microsoft.UltraCam.Dfr.Managed
 
       return (uint)(numChars * bytesPerChar);
     }
+    private static uint Read(this BinaryReader reader, ref DfRadiometry.Usage property)
+    {
+      property = (DfRadiometry.Usage)reader.ReadUInt32();
+      return sizeof(UInt32);
+    }
     private static uint Read(this BinaryReader reader, ref DfRadiometry.CurveType property)
     {
       property = (DfRadiometry.CurveType)reader.ReadUInt32();
