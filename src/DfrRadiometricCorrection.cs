@@ -93,8 +93,7 @@ namespace Microsoft.UltraCam.Dfr.Managed
           obj.ChannelSettings.ElementAt(i).Value.Curve = (Curve)channel.Value.Curve.Clone();
         if (levels)
           obj.ChannelSettings.ElementAt(i).Value.Levels = (Levels)channel.Value.Levels.Clone();
-        // This resets the MBC of this object's channels, not of the target's.
-        channel.Value.MBC = new MBC();
+        obj.ChannelSettings.ElementAt(i).Value.MBC = new MBC();
         i++;
       }
     }
