@@ -136,6 +136,8 @@ namespace Microsoft.UltraCam.Dfr.Managed
         var set = (DfrSettingsChannel)channel.Value.Clone();
         clone.ChannelSettings.Add(channel.Key, set);
       }
+      clone.UseMbc = this.UseMbc;
+      clone.UseExpHazeWithoutMbc = this.UseExpHazeWithoutMbc;
       return clone;
     }
 
