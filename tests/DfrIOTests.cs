@@ -13,30 +13,11 @@ namespace Microsoft.UltraCam.Dfr.Managed.Tests
     public class DfrIOTests
     {
         #region Helpers
-        private static DfrRadiometricCorrection Correction(double gamma, params DfRadiometry.Usage[] channels)
-        {
-            var corr = new DfrRadiometricCorrection { UseMbc = true, UseExpHazeWithoutMbc = true };
-            corr.MasterSettings.Gamma.GammaValue = gamma;
-            corr.MasterSettings.Levels.Highlight = 4000;
-            corr.MasterSettings.MBC.K = 1.5;
-            corr.MasterSettings.Sharpening.KernelEffectMaster = 0.5f;
-            foreach (var usage in channels)
-            {
-                var channel = new DfrSettingsChannel();
-                channel.Levels.Shadow = (uint)usage + 10;
-                channel.Curve.CurveType = DfRadiometry.CurveType.Spline;
-                channel.Curve.SplinePoints.Add(new DfrSplinePoint { Input = 0.25, Output = gamma / 10 });
-                corr.ChannelSettings.Add(usage, channel);
-            }
-            return corr;
-        }
-
         private static DfrFile Sample()
         {
             var dfr = new DfrFile { Producer = "producer", Description = "two images" };
             dfr.ChannelMapping.AddRange(new[] { DfRadiometry.Usage.Nir, DfRadiometry.Usage.Red });
-            dfr.GlobalRadiometricCorrection = Correction(1.2, DfRadiometry.Usage.Nir, DfRadiometry.Usage.Red);
-            dfr.GlobalRadiometricCorrection.MasterSettings.Sharpening.Kernels.AddRange(new[] { 0.1f, -0.2f });
+            dfr.GlobalRadiometricCorrection = SettingsTests.Changed(1.2, DfRadiometry.Usage.Nir, DfRadiometry.Usage.Red);
             foreach (var number in new uint[] { 7, 2 })
             {
                 var image = new DfrImage { ImageNumber = number };
@@ -45,7 +26,7 @@ namespace Microsoft.UltraCam.Dfr.Managed.Tests
                 image.DfrShot.Width = 100 + number;
                 image.DfrShot.Exposure = 0.002f;
                 image.DfrShot.ProjectionMatrixsR34 = -number;
-                image.DfrRadiometricCorrection = Correction(number, DfRadiometry.Usage.Nir, DfRadiometry.Usage.Red);
+                image.DfrRadiometricCorrection = SettingsTests.Changed(number, DfRadiometry.Usage.Nir, DfRadiometry.Usage.Red);
                 dfr.Images.Add(image);
             }
             return dfr;
@@ -141,11 +122,11 @@ namespace Microsoft.UltraCam.Dfr.Managed.Tests
         [Fact]
         public void ReadOlderMajorVersions()
         {
-            var dfr = new DfrFile { GlobalRadiometricCorrection = Correction(2.2) };
+            var dfr = new DfrFile { GlobalRadiometricCorrection = SettingsTests.Changed(2.5) };
             var bytes = Written(dfr);
-            // With no channels the global block ends in the master's sharpening (16 bytes without
-            // kernels) and the two MBC flags, right before the shots block.
-            foreach (var (major, cut) in new[] { (2u, 2), (1u, 18) })
+            // With no channels the global block ends in the master's sharpening (20 bytes with one
+            // kernel) and the two MBC flags, right before the shots block.
+            foreach (var (major, cut) in new[] { (2u, 2), (1u, 22) })
             {
                 var shots = (int)Value(bytes, "@SHOTS_BLOCK");
                 var old = bytes.Take(shots - cut).Concat(bytes.Skip(shots)).ToArray();
@@ -155,9 +136,9 @@ namespace Microsoft.UltraCam.Dfr.Managed.Tests
 
                 var read = Read(old);
                 Assert.Equal(major, read.VersionMajor);
-                Assert.Equal(2.2, read.GlobalRadiometricCorrection.MasterSettings.Gamma.GammaValue);
-                Assert.Equal(1.5, read.GlobalRadiometricCorrection.MasterSettings.MBC.K);
-                Assert.Equal(major == 2 ? 0.5f : 0f, read.GlobalRadiometricCorrection.MasterSettings.Sharpening.KernelEffectMaster);
+                Assert.Equal(2.5, read.GlobalRadiometricCorrection.MasterSettings.Gamma.GammaValue);
+                Assert.Equal(2.5, read.GlobalRadiometricCorrection.MasterSettings.MBC.K);
+                Assert.Equal(major == 2 ? 2.5f : 0f, read.GlobalRadiometricCorrection.MasterSettings.Sharpening.KernelEffectMaster);
                 Assert.False(read.GlobalRadiometricCorrection.UseMbc);
                 Assert.False(read.GlobalRadiometricCorrection.UseExpHazeWithoutMbc);
             }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Microsoft.UltraCam.DragonFly.Managed;
 using Xunit;
@@ -9,28 +8,38 @@ namespace Microsoft.UltraCam.Dfr.Managed.Tests
     public class SettingsTests
     {
         /// <summary>
-        /// A correction whose every part differs from its defaults, with the given channels.
+        /// Changes every part of the correction in place; the highlight of each channel tells its
+        /// usage.
         /// </summary>
-        private static DfrRadiometricCorrection Changed(double value, params DfRadiometry.Usage[] channels)
+        internal static void Change(DfrRadiometricCorrection corr, double value)
         {
-            var corr = new DfrRadiometricCorrection { UseMbc = true, UseExpHazeWithoutMbc = true };
             var master = corr.MasterSettings;
+            master.Sharpening.KernelEffectMaster = (float)value;
             master.Sharpening.Kernels.Add((float)value);
-            var parts = new List<(Gamma, Levels, MBC, Curve)> { (master.Gamma, master.Levels, master.MBC, master.Curve) };
-            foreach (var usage in channels)
-            {
-                var channel = new DfrSettingsChannel();
-                corr.ChannelSettings.Add(usage, channel);
-                parts.Add((channel.Gamma, channel.Levels, channel.MBC, channel.Curve));
-            }
-            foreach (var (gamma, levels, mbc, curve) in parts)
+            var parts = corr.ChannelSettings.Select(c => (c.Value.Gamma, c.Value.Levels, c.Value.MBC, c.Value.Curve, (uint)c.Key + 1))
+                .Append((master.Gamma, master.Levels, master.MBC, master.Curve, 0u));
+            foreach (var (gamma, levels, mbc, curve, highlight) in parts)
             {
                 gamma.GammaValue = value;
                 levels.Shadow = (uint)value;
+                levels.Highlight = highlight;
                 mbc.K = value;
                 curve.CurveType = DfRadiometry.CurveType.Spline;
                 curve.SplinePoints.Add(new DfrSplinePoint { Input = value, Output = value });
             }
+        }
+
+        /// <summary>
+        /// A correction with the given channels whose every part differs from its defaults.
+        /// </summary>
+        internal static DfrRadiometricCorrection Changed(double value, params DfRadiometry.Usage[] channels)
+        {
+            var corr = new DfrRadiometricCorrection { UseMbc = true, UseExpHazeWithoutMbc = true };
+            foreach (var usage in channels)
+            {
+                corr.ChannelSettings.Add(usage, new DfrSettingsChannel());
+            }
+            Change(corr, value);
             return corr;
         }
 
@@ -89,40 +98,24 @@ namespace Microsoft.UltraCam.Dfr.Managed.Tests
         public void CloneSharesNoMutablePart()
         {
             var corr = Changed(9, DfRadiometry.Usage.Red, DfRadiometry.Usage.Pan);
+            var before = corr.ToString();
             var clone = (DfrRadiometricCorrection)corr.Clone();
 
-            Assert.Equal(corr.ToString(), clone.ToString());
+            Assert.Equal(before, clone.ToString());
             Assert.True(clone.UseMbc);
             Assert.True(clone.UseExpHazeWithoutMbc);
-            var masters = new[] { corr.MasterSettings, clone.MasterSettings };
-            Assert.NotSame(masters[0], masters[1]);
-            Assert.NotSame(masters[0].Sharpening.Kernels, masters[1].Sharpening.Kernels);
-            var sets = new List<(Gamma, Levels, MBC, Curve)[]> { masters.Select(m => (m.Gamma, m.Levels, m.MBC, m.Curve)).ToArray() };
-            foreach (var usage in corr.ChannelSettings.Keys)
-            {
-                Assert.NotSame(corr.ChannelSettings[usage], clone.ChannelSettings[usage]);
-                sets.Add(new[] { corr.ChannelSettings[usage], clone.ChannelSettings[usage] }.Select(c => (c.Gamma, c.Levels, c.MBC, c.Curve)).ToArray());
-            }
-            foreach (var pair in sets)
-            {
-                Assert.NotSame(pair[0].Item1, pair[1].Item1);
-                Assert.NotSame(pair[0].Item2, pair[1].Item2);
-                Assert.NotSame(pair[0].Item3, pair[1].Item3);
-                Assert.NotSame(pair[0].Item4, pair[1].Item4);
-                Assert.NotSame(pair[0].Item4.SplinePoints, pair[1].Item4.SplinePoints);
-            }
+            Change(clone, 5);
+            Assert.Equal(before, corr.ToString());
         }
 
         [Fact]
         public void SetDataCopiesEveryFieldAndRefusesOtherTypes()
         {
             var source = Changed(9).MasterSettings;
-            source.Levels.Highlight = 99;
             source.MBC.E = 2;
             source.MBC.A = 3;
             source.MBC.Dt = 4;
             source.MBC.Offset = 5;
-            source.Sharpening.KernelEffectMaster = 0.5f;
             var target = new DfrSettingsMaster();
             var points = target.Curve.SplinePoints;
             var kernels = target.Sharpening.Kernels;
