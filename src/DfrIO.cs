@@ -57,7 +57,8 @@ namespace Microsoft.UltraCam.Dfr.Managed
     {
       // Read replaces the caller's value with a new DfrFile, so fields not stored in the file keep
       // their constructor defaults.
-      var br = new BinaryReader(new FileStream(dfrFileName, FileMode.Open, FileAccess.Read));
+      // The writer stores one byte per char, so the reader decodes each byte as one Latin-1 char.
+      using var br = new BinaryReader(new FileStream(dfrFileName, FileMode.Open, FileAccess.Read), Encoding.Latin1);
       dfr = new DfrFile();
       br.Read(ref dfr);
       br.Close();
@@ -70,7 +71,7 @@ namespace Microsoft.UltraCam.Dfr.Managed
     /// <param name="dfrFileName">Target file name</param>
     public static void Write(DfrFile dfr, string dfrFileName)
     {
-      var bw = new BinaryWriter(new FileStream(dfrFileName, FileMode.Create));
+      using var bw = new BinaryWriter(new FileStream(dfrFileName, FileMode.Create));
       // The version is stamped before writing because the writer always emits the full current
       // layout: sharpening in the master settings and the two MBC flags in every correction. A
       // reader uses these numbers to decide which of those parts to expect.

@@ -15,7 +15,7 @@ namespace Microsoft.UltraCam.Dfr.Managed.Tests
         #region Helpers
         private static DfrFile Sample()
         {
-            var dfr = new DfrFile { Producer = "producer", Description = "two images" };
+            var dfr = new DfrFile { Producer = "Jürgen Müller", Description = "two images, café" };
             dfr.ChannelMapping.AddRange(new[] { DfRadiometry.Usage.Nir, DfRadiometry.Usage.Red });
             dfr.GlobalRadiometricCorrection = SettingsTests.Changed(1.2, DfRadiometry.Usage.Nir, DfRadiometry.Usage.Red);
             foreach (var number in new uint[] { 7, 2 })
