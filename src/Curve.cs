@@ -55,8 +55,9 @@ namespace Microsoft.UltraCam.Dfr.Managed
             CurveType = tmp.CurveType;
             // The existing list is kept and refilled rather than replaced, so outside references
             // to SplinePoints stay valid.
+            var items = tmp.SplinePoints.ToArray();
             SplinePoints.Clear();
-            SplinePoints.AddRange(tmp.SplinePoints);
+            SplinePoints.AddRange(items);
         }
         #endregion
 

@@ -51,8 +51,9 @@ namespace Microsoft.UltraCam.Dfr.Managed
             KernelEffectMaster = tmp.KernelEffectMaster;
             // The list is filled in place, so references other code holds to Kernels still see the
             // new values.
+            var items = tmp.Kernels.ToArray();
             Kernels.Clear();
-            Kernels.AddRange(tmp.Kernels);
+            Kernels.AddRange(items);
             CameraType = tmp.CameraType;
             InfoImageType = tmp.InfoImageType;
         }
