@@ -37,8 +37,8 @@ namespace Microsoft.UltraCam.Dfr.Managed
     private const string VERSION_MAJOR_KEY = "@VERS_MAJOR";
     private const string VERSION_MINOR_KEY = "@VERS_MINOR";
     private const string FILESIZE_KEY = "@FILE_SIZE";
-    private const string META_BLOCC_KEY = "@META_BLOCK";
-    private const string ADDR_BLOCC_KEY = "@ADDR_BLOCK";
+    private const string META_BLOCK_KEY = "@META_BLOCK";
+    private const string ADDR_BLOCK_KEY = "@ADDR_BLOCK";
     private const string GLOBAL_BLOCK_KEY = "@GLOBAL_BLOCK";
     private const string SHOTS_BLOCK_KEY = "@SHOTS_BLOCK";
     private const string RAD_BLOCK_KEY = "@RAD_BLOCK";
@@ -322,7 +322,7 @@ namespace Microsoft.UltraCam.Dfr.Managed
     /// Entries are added to the caller's dictionary, not to a new one. A key that is already
     /// present makes Add throw, which is why nested block headers are written empty.
     /// </summary>
-    private static uint Read(this BinaryReader reader, ref Dictionary<string, uint> headerEntires)
+    private static uint Read(this BinaryReader reader, ref Dictionary<string, uint> headerEntries)
     {
       uint headerSize = 0;
       uint readBytes = 0;
@@ -336,7 +336,7 @@ namespace Microsoft.UltraCam.Dfr.Managed
         var entryCount = 0u;
         readBytes += reader.Read(ref entryString, 1);
         readBytes += reader.Read(ref entryCount);
-        headerEntires.Add(entryString, entryCount);
+        headerEntries.Add(entryString, entryCount);
       }
 
       // headerSize counts itself, so the bytes consumed must equal it. For one entry "@SIGN": 4
@@ -414,11 +414,11 @@ namespace Microsoft.UltraCam.Dfr.Managed
       {
         throw new Exception($"File version {m_ReadFileVersionMajor}.{m_ReadFileVersionMinor} not supported.");
       }
-      if (!headerEntries.ContainsKey(META_BLOCC_KEY))
+      if (!headerEntries.ContainsKey(META_BLOCK_KEY))
       {
         throw new Exception("Cannot find meta informations");
       }
-      reader.BaseStream.Seek(headerEntries[META_BLOCC_KEY], SeekOrigin.Begin);
+      reader.BaseStream.Seek(headerEntries[META_BLOCK_KEY], SeekOrigin.Begin);
       read += reader.Read(ref headerEntries);
       if (!headerEntries.ContainsKey(NUM_CHANNELS_KEY))
       {
@@ -441,11 +441,11 @@ namespace Microsoft.UltraCam.Dfr.Managed
       }
       file.ChannelMapping = channelMapping;
 
-      if (!headerEntries.ContainsKey(ADDR_BLOCC_KEY))
+      if (!headerEntries.ContainsKey(ADDR_BLOCK_KEY))
       {
         throw new Exception("Cannot find address informations");
       }
-      reader.BaseStream.Seek(headerEntries[ADDR_BLOCC_KEY], SeekOrigin.Begin);
+      reader.BaseStream.Seek(headerEntries[ADDR_BLOCK_KEY], SeekOrigin.Begin);
       read += reader.Read(ref headerEntries);
 
       // Each address table row is 12 bytes: image number, shot address, rad address. A duplicate
@@ -689,13 +689,13 @@ namespace Microsoft.UltraCam.Dfr.Managed
     /// The block header is first built in memory to learn its length. The +4 accounts for the size
     /// field itself, matching the check in the reader. An empty dictionary gives 4 + 4 = 8 bytes.
     /// </summary>
-    private static void Write(this BinaryWriter writer, Dictionary<string, uint> headerEntires)
+    private static void Write(this BinaryWriter writer, Dictionary<string, uint> headerEntries)
     {
       // Write to Mem first, to calculate Header Size
       var memStream = new MemoryStream();
       var memWriter = new BinaryWriter(memStream);
-      memWriter.Write(headerEntires.Count);
-      foreach (var he in headerEntires)
+      memWriter.Write(headerEntries.Count);
+      foreach (var he in headerEntries)
       {
         memWriter.Write(he.Key, 1);
         memWriter.Write(he.Value);
@@ -729,9 +729,9 @@ namespace Microsoft.UltraCam.Dfr.Managed
       writer.Write(property.UseMbc);
       writer.Write(property.UseExpHazeWithoutMbc);
     }
-    private static void Write(this BinaryWriter writer, Dictionary<uint, DfrShot> property, Dictionary<string, uint> headerEntires, out Dictionary<uint, uint> imageToAddr)
+    private static void Write(this BinaryWriter writer, Dictionary<uint, DfrShot> property, Dictionary<string, uint> headerEntries, out Dictionary<uint, uint> imageToAddr)
     {
-      writer.Write(headerEntires);
+      writer.Write(headerEntries);
       imageToAddr = new Dictionary<uint, uint>();
       foreach (KeyValuePair<uint, DfrShot> entry in property)
       {
@@ -741,9 +741,9 @@ namespace Microsoft.UltraCam.Dfr.Managed
         writer.Write(entry.Value);
       }
     }
-    private static void Write(this BinaryWriter writer, Dictionary<uint, DfrRadiometricCorrection> property, Dictionary<string, uint> headerEntires, List<DfRadiometry.Usage> channelMapping, out Dictionary<uint, uint> imageToAddr)
+    private static void Write(this BinaryWriter writer, Dictionary<uint, DfrRadiometricCorrection> property, Dictionary<string, uint> headerEntries, List<DfRadiometry.Usage> channelMapping, out Dictionary<uint, uint> imageToAddr)
     {
-      writer.Write(headerEntires);
+      writer.Write(headerEntries);
       imageToAddr = new Dictionary<uint, uint>();
       foreach (KeyValuePair<uint, DfrRadiometricCorrection> entry in property)
       {
@@ -793,8 +793,8 @@ namespace Microsoft.UltraCam.Dfr.Managed
       headerEntries[VERSION_MAJOR_KEY] = file.VersionMajor;
       headerEntries[VERSION_MINOR_KEY] = file.VersionMinor;
       headerEntries[FILESIZE_KEY] = 0;
-      headerEntries[META_BLOCC_KEY] = 0;
-      headerEntries[ADDR_BLOCC_KEY] = 0;
+      headerEntries[META_BLOCK_KEY] = 0;
+      headerEntries[ADDR_BLOCK_KEY] = 0;
       if (file.GlobalRadiometricCorrection != null)
       {
         headerEntries[GLOBAL_BLOCK_KEY] = 0;
@@ -804,7 +804,7 @@ namespace Microsoft.UltraCam.Dfr.Managed
       writer.Write(headerEntries);
       // META starts right after the header, so this offset is known only after the header has been
       // written once with placeholder zeros.
-      headerEntries[META_BLOCC_KEY] = (uint)writer.BaseStream.Position;
+      headerEntries[META_BLOCK_KEY] = (uint)writer.BaseStream.Position;
 
       // META
       var metaEntries = new Dictionary<string, uint>();
@@ -822,7 +822,7 @@ namespace Microsoft.UltraCam.Dfr.Managed
       }
 
       // CREATE IMG ADDMAP
-      headerEntries[ADDR_BLOCC_KEY] = (uint)writer.BaseStream.Position;
+      headerEntries[ADDR_BLOCK_KEY] = (uint)writer.BaseStream.Position;
       writer.Write(new Dictionary<string, uint>());
 
 
@@ -871,7 +871,7 @@ namespace Microsoft.UltraCam.Dfr.Managed
       writer.Write(headerEntries);
 
       // WRITE IMAGE MAP   
-      writer.Seek((int)headerEntries[ADDR_BLOCC_KEY], SeekOrigin.Begin);
+      writer.Seek((int)headerEntries[ADDR_BLOCK_KEY], SeekOrigin.Begin);
       // The empty header rewritten here is the same 8 bytes written earlier, so the rows land in
       // the reserved space.
       writer.Write(new Dictionary<string, uint>());

@@ -219,13 +219,13 @@ namespace Microsoft.UltraCam.Dfr.Managed
         /// Init writes to the instance it is given rather than to this, so it can reset any MBC.
         /// The constructor passes itself, and HasDefaultValues tests for exactly these values.
         /// </summary>
-        public void Init(MBC mcb)
+        public void Init(MBC mbc)
         {
-            mcb.K = 1.0;
-            mcb.E = 1.0;
-            mcb.A = 0.0;
-            mcb.Dt = 1.0;
-            mcb.Offset = 0.0;
+            mbc.K = 1.0;
+            mbc.E = 1.0;
+            mbc.A = 0.0;
+            mbc.Dt = 1.0;
+            mbc.Offset = 0.0;
         }
 
         public void SetData(Object source)
