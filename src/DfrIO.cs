@@ -388,8 +388,8 @@ namespace Microsoft.UltraCam.Dfr.Managed
       uint read = 0;
       var channelMapping = new List<DfRadiometry.Usage>();
       var headerEntries = new Dictionary<string, uint>(); // generic header
-      var imageToAddr = new Dictionary<uint, uint>();
-      var levelToAddr = new Dictionary<uint, uint>();
+      var imageToShotAddr = new Dictionary<uint, uint>();
+      var imageToRadAddr = new Dictionary<uint, uint>();
       var addrToShots = new Dictionary<uint, DfrShot>();
       var addrToRad = new Dictionary<uint, DfrRadiometricCorrection>();
 
@@ -452,14 +452,14 @@ namespace Microsoft.UltraCam.Dfr.Managed
       // image number makes Add throw.
       for (int i = 0; i < (long)headerEntries[NUM_SHOTS_KEY]; i++)
       {
-        var imgAddr = 0u;
+        var imageNumber = 0u;
         var shotAddr = 0u;
         var radAddr = 0u;
-        read += reader.Read(ref imgAddr);
+        read += reader.Read(ref imageNumber);
         read += reader.Read(ref shotAddr);
         read += reader.Read(ref radAddr);
-        levelToAddr.Add(imgAddr, radAddr);
-        imageToAddr.Add(imgAddr, shotAddr);
+        imageToRadAddr.Add(imageNumber, radAddr);
+        imageToShotAddr.Add(imageNumber, shotAddr);
       }
       // The global block is optional and is read only if the top-level header listed its address.
       if (headerEntries.ContainsKey(GLOBAL_BLOCK_KEY))
@@ -499,10 +499,10 @@ namespace Microsoft.UltraCam.Dfr.Managed
         read += reader.Read(ref rad, channelMapping);
       }
 
-      var _filesize = 0u;
+      var endMarker = 0u;
       // The 4-byte end marker is consumed here. Only the stream length is compared against the
       // header below.
-      read += reader.Read(ref _filesize);
+      read += reader.Read(ref endMarker);
       if (!headerEntries.ContainsKey(FILESIZE_KEY))
       {
         throw new Exception("Cannot find file size information");
@@ -518,12 +518,12 @@ namespace Microsoft.UltraCam.Dfr.Managed
       // single "Invalid image addr links" error.
       try
       {
-        foreach (var ln in levelToAddr.Keys)
+        foreach (var imageNumber in imageToRadAddr.Keys)
         {
           var image = new DfrImage();
-          image.ImageNumber = ln;
-          image.DfrRadiometricCorrection = addrToRad[levelToAddr[ln]];
-          image.DfrShot = addrToShots[imageToAddr[ln]];
+          image.ImageNumber = imageNumber;
+          image.DfrRadiometricCorrection = addrToRad[imageToRadAddr[imageNumber]];
+          image.DfrShot = addrToShots[imageToShotAddr[imageNumber]];
           file.Images.Add(image);
         }
       }
