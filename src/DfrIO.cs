@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Text;
 
 namespace Microsoft.UltraCam.Dfr.Managed
@@ -128,10 +127,7 @@ namespace Microsoft.UltraCam.Dfr.Managed
     private static uint Read(this BinaryReader reader, ref string property, int bytesPerChar)
     {
       uint numBytes = reader.ReadUInt32();
-      var sb = new StringBuilder();
-      char[] bytes = reader.ReadChars((int)numBytes / bytesPerChar);
-      sb.Append(bytes);
-      property = sb.ToString();
+      property = new string(reader.ReadChars((int)numBytes / bytesPerChar));
       return numBytes + sizeof(UInt32);
     }
 
@@ -141,10 +137,7 @@ namespace Microsoft.UltraCam.Dfr.Managed
     /// </summary>
     private static uint Read(this BinaryReader reader, ref string property, int numChars, int bytesPerChar)
     {
-      var sb = new StringBuilder();
-      char[] bytes = reader.ReadChars(numChars);
-      sb.Append(bytes);
-      property = sb.ToString().TrimEnd((char)0);
+      property = new string(reader.ReadChars(numChars)).TrimEnd((char)0);
 
       return (uint)(numChars * bytesPerChar);
     }
@@ -285,18 +278,7 @@ namespace Microsoft.UltraCam.Dfr.Managed
     {
       uint read = 0;
       read += reader.Read(ref property.ImageName, 1);
-      string captureTime = "";
-      read += reader.Read(ref captureTime, 1);
-      // If the stored capture time cannot be assigned, the default DateTime text is used, so one
-      // bad timestamp does not abort the whole read.
-      try
-      {
-        property.CaptureTime = captureTime;
-      }
-      catch
-      {
-        property.CaptureTime = new DateTime().ToString();
-      }
+      read += reader.Read(ref property.CaptureTime, 1);
       read += reader.Read(ref property.Width);
       read += reader.Read(ref property.Height);
       read += reader.Read(ref property.Aperture);
@@ -431,9 +413,8 @@ namespace Microsoft.UltraCam.Dfr.Managed
 
       read += reader.Read(ref file.Producer, 1);
       read += reader.Read(ref file.Description, 1);
-      // NUM_CHANNELS and NUM_SHOTS come from the meta header merged into headerEntries. The cast
-      // to long only widens for the comparison.
-      for (int i = 0; i < (long)headerEntries[NUM_CHANNELS_KEY]; i++)
+      // NUM_CHANNELS and NUM_SHOTS come from the meta header merged into headerEntries.
+      for (int i = 0; i < headerEntries[NUM_CHANNELS_KEY]; i++)
       {
         var val = DfRadiometry.Usage.Pan;
         read += reader.Read(ref val);
@@ -450,7 +431,7 @@ namespace Microsoft.UltraCam.Dfr.Managed
 
       // Each address table row is 12 bytes: image number, shot address, rad address. A duplicate
       // image number makes Add throw.
-      for (int i = 0; i < (long)headerEntries[NUM_SHOTS_KEY]; i++)
+      for (int i = 0; i < headerEntries[NUM_SHOTS_KEY]; i++)
       {
         var imageNumber = 0u;
         var shotAddr = 0u;
@@ -477,7 +458,7 @@ namespace Microsoft.UltraCam.Dfr.Managed
       }
       reader.BaseStream.Seek(headerEntries[SHOTS_BLOCK_KEY], SeekOrigin.Begin);
       read += reader.Read(ref headerEntries);
-      for (int i = 0; i < (long)headerEntries[NUM_SHOTS_KEY]; i++)
+      for (int i = 0; i < headerEntries[NUM_SHOTS_KEY]; i++)
       {
         var shot = new DfrShot();
         // Each shot is keyed by the absolute stream position where it starts. The address table
@@ -492,7 +473,7 @@ namespace Microsoft.UltraCam.Dfr.Managed
       }
       reader.BaseStream.Seek(headerEntries[RAD_BLOCK_KEY], SeekOrigin.Begin);
       read += reader.Read(ref headerEntries);
-      for (int i = 0; i < (long)headerEntries[NUM_SHOTS_KEY]; i++)
+      for (int i = 0; i < headerEntries[NUM_SHOTS_KEY]; i++)
       {
         var rad = new DfrRadiometricCorrection();
         addrToRad.Add((uint)reader.BaseStream.Position, rad);
@@ -566,7 +547,7 @@ namespace Microsoft.UltraCam.Dfr.Managed
       if (bytesPerChar == 1)
         writer.Write((byte)c);
       else if (bytesPerChar == 2)
-        writer.Write((char)c);
+        writer.Write(c);
       else
       {
         throw new NotSupportedException("Only 1 and 2 byte Chars are currently supported");

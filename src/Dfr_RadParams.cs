@@ -32,9 +32,7 @@ namespace Microsoft.UltraCam.Dfr.Managed
         {
             // A default DateTime is DateTime.MinValue, so a new shot's CaptureTime holds that
             // value formatted with the current culture, never an empty string or null.
-            DateTime dateTime = new DateTime();
-
-            CaptureTime = dateTime.ToString();
+            CaptureTime = new DateTime().ToString();
 
             // Make SolarDirection pointing straight down
             SolarDirectionZ = 1.00;
