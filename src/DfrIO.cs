@@ -391,8 +391,8 @@ namespace Microsoft.UltraCam.Dfr.Managed
       m_ReadFileVersionMajor = file.VersionMajor;
       m_ReadFileVersionMinor = file.VersionMinor;
 
-      // Minor versions are not checked. Any major version up to 3 is accepted.
-      if (m_ReadFileVersionMajor > 3)
+      // Minor versions are not checked. Any major version up to FILEVERSION_MAJOR is accepted.
+      if (m_ReadFileVersionMajor > FILEVERSION_MAJOR)
       {
         throw new Exception($"File version {m_ReadFileVersionMajor}.{m_ReadFileVersionMinor} not supported.");
       }
@@ -810,8 +810,8 @@ namespace Microsoft.UltraCam.Dfr.Managed
       // Reserves 12 bytes per image for the address table, which is filled in after the shot and
       // rad addresses are known. For 10 images this is 120 bytes.
       var addrMapSize = 3 * 4 * file.Images.Count;
-      var bloatPadding = new byte[addrMapSize]; // Reserved space for the address map -> (IMAGE_NO, SHOT_ADDR, RAD_ADDR) per image
-      writer.Write(bloatPadding);
+      var addrMapPadding = new byte[addrMapSize]; // Reserved space for the address map -> (IMAGE_NO, SHOT_ADDR, RAD_ADDR) per image
+      writer.Write(addrMapPadding);
 
       if (headerEntries.ContainsKey(GLOBAL_BLOCK_KEY))
       {
